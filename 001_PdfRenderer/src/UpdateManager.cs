@@ -58,9 +58,9 @@ public class UpdateManager : MonoBehaviour
 
         desktop = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop) + "\\";
         //获取当前执行文件的目录  
-        runDirectory1 = runFile.Substring(0, runFile.LastIndexOf("\\"));
+        runDirectory1 = runFile.Substring(0, runFile.LastIndexOf(Path.DirectorySeparatorChar));
 
-        runDirectory = runDirectory1.Substring(0, runDirectory1.LastIndexOf("\\"));
+        runDirectory = runDirectory1.Substring(0, runDirectory1.LastIndexOf(Path.DirectorySeparatorChar));
         CommonData.WriteIntoTxt(runDirectory);
 
         UIRoot = GameObject.FindGameObjectWithTag("UI").transform;
