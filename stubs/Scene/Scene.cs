@@ -8,6 +8,22 @@ public static class Scene
     /// <summary>HMScanner.exe [-popupwindow]: Unity's window option is accepted and has no other effect here.</summary>
     public static void Main(string[] args)
     {
+        // Started through a Windows path (the launcher's "\\HMScanner.exe"), Mono would look for the
+        // assemblies and the dllmap beside the wrong folder: start again from the same path with '/'.
+        string self = typeof(Scene).Assembly.Location;
+        if (self.Contains("\\"))
+        {
+            var start = new System.Diagnostics.ProcessStartInfo(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName,
+                "\"" + self.Replace('\\', '/') + "\" " + string.Join(" ", args)) { UseShellExecute = false };
+            var player = System.Diagnostics.Process.Start(start);
+            player.WaitForExit();
+            System.Environment.Exit(player.ExitCode);
+        }
+        Run();
+    }
+
+    static void Run()
+    {
         Build();
         Player.Run();
         System.Environment.Exit(0);
@@ -59,9 +75,19 @@ public static class Scene
 
     static readonly string[] HoverButtons =
     {
-        "Panel/MainPage/Middle/SmallPanel/Scroll View/Viewport/Content/pic",
+        "Panel/MainPage/Middle/SmallPanel/Scroll View/Viewport/Content/pic", "Panel/MainPage/Tools/Screen",
+        "Panel/MainPage/Middle/SmallPanel/Top/lastPage", "Panel/MainPage/Middle/SmallPanel/Top/nextPage",
+        "Panel/MainPage/Middle/SmallPanel/Top/RotateLeft", "Panel/MainPage/Middle/SmallPanel/Top/RotateRight",
+        "Panel/MainPage/Middle/SmallPanel/Top/Delete",
     };
-    static readonly string[] ListItemButtons = { };
+    static readonly string[] ListItemButtons =
+    {
+        "Panel/MainPage/List/FileList/btns/Open", "Panel/MainPage/List/FileList/btns/save", "Panel/MainPage/List/FileList/btns/PutOut",
+        "Panel/MainPage/List/EditList/revoke", "Panel/MainPage/List/EditList/restore",
+        "Panel/MainPage/List/EditList/leftRotate", "Panel/MainPage/List/EditList/rightRotate",
+        "Panel/MainPage/List/ToolList/draw", "Panel/MainPage/List/ToolList/findAndReplace", "Panel/MainPage/List/ToolList/FormulaRecognize",
+        "Panel/MainPage/List/ToolList/proofreading", "Panel/MainPage/List/ToolList/ReRecognize",
+    };
     static readonly string[] DragPanels =
     {
         "Panel/MainPage/search/searchPanel", "Panel/CapturePanel/FormulaPanel", "Panel/CapturePanel/FormulaResult",

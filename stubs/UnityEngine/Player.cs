@@ -58,7 +58,12 @@ namespace UnityEngine
         /// <summary>Carries out one command, then runs a frame (a click runs two: press and release).</summary>
         public static void Execute(string line)
         {
-            string[] words = line.Trim().Split(new[] { ' ' }, 3);
+            // A path with spaces is written in double quotes.
+            line = line.Trim();
+            int quote = line.IndexOf(' ');
+            if (quote < 0 || !line.Substring(quote).StartsWith(" \"")) quote = -1;
+            string[] words = quote < 0 ? line.Split(new[] { ' ' }, 3)
+                : new[] { line.Substring(0, quote), line.Substring(quote + 2, line.IndexOf('"', quote + 2) - quote - 2), line.Substring(line.IndexOf('"', quote + 2) + 1).Trim() };
             string cmd = words[0], path = words.Length > 1 ? words[1] : string.Empty, rest = words.Length > 2 ? words[2] : string.Empty;
             Transform t = null;
             try
