@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Xunit;
+
+namespace HMScanner.Tests
+{
+    /// <summary>A process whose output lines are collected as they come.</summary>
+    public class Proc : IDisposable
+    {
+        public readonly Process Process;
+        public readonly BlockingCollection<string> Lines = new BlockingCollection<string>();
+        public readonly StringBuilder All = new StringBuilder(), Err = new StringBuilder();
+
+        public Proc(string file, string args, string dir, Action<ProcessStartInfo> env = null)
+        {
+            var info = new ProcessStartInfo(file, args)
+            {
+                WorkingDirectory = dir, UseShellExecute = false, RedirectStandardInput = true,
+                RedirectStandardOutput = true, RedirectStandardError = true,
+                StandardOutputEncoding = Encoding.UTF8, StandardErrorEncoding = Encoding.UTF8,
+            };
+            env?.Invoke(info);
+            Process = Process.Start(info);
+            Process.OutputDataReceived += (s, e) => { if (e.Data != null) { lock (All) All.AppendLine(e.Data); Lines.Add(e.Data); } };
+            Process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (Err) Err.AppendLine(e.Data); };
+            Process.BeginOutputReadLine();
+            Process.BeginErrorReadLine();
+        }
+
+        /// <summary>The next output line that matches, within the time given.</summary>
+        public string Expect(string pattern, int seconds = 30)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (Lines.TryTake(out string line, Math.Max(0, (int)(end - DateTime.UtcNow).TotalMilliseconds)))
+                if (Regex.IsMatch(line, pattern)) return line;
+            throw new TimeoutException("no line like " + pattern + " in:\n" + All + "\n" + Err);
+        }
+
+        public void Dispose() { try { if (!Process.HasExited) Process.Kill(); } catch (Exception) { } }
+    }
+
+    /// <summary>The scanner-service stand-in on a free loopback port, with its own settings.</summary>
+    public class Service : IDisposable
+    {
+        public readonly int Port = FreePort();
+        public readonly string Dir = App.TempDir("service");
+        public readonly Proc Proc;
+
+        public Service(string version = "1.1.2", int mathpixCount = 10)
+        {
+            Directory.CreateDirectory(Path.Combine(Dir, "wx"));
+            File.WriteAllText(Path.Combine(Dir, "settings.json"),
+                "{\"port\":" + Port + ",\"version\":\"" + version + "\",\"updateContent\":\"修复问题\",\"wxFolder\":\"wx\",\"mathpixCount\":" + mathpixCount + "}");
+            Proc = new Proc("mono", "\"" + Path.Combine(App.Out, "server", "Server.exe") + "\" settings.json", Dir);
+            Proc.Expect("listening");
+        }
+
+        public string WxFolder => Path.Combine(Dir, "wx");
+        static int FreePort() { var l = new TcpListener(IPAddress.Loopback, 0); l.Start(); int p = ((IPEndPoint)l.LocalEndpoint).Port; l.Stop(); return p; }
+        public void Dispose() { Proc.Dispose(); }
+    }
+
+    /// <summary>
+    /// The program installed in a folder of its own (the install's parent is UpdateManager.runDirectory),
+    /// started as the README starts it, with its own home and the service stand-in as its proxy.
+    /// </summary>
+    public class App : IDisposable
+    {
+        public static readonly string Out = FindOut();
+        public readonly string Root = TempDir("app"), Dir, Home;
+        public Proc Proc;
+        readonly int port;
+
+        public App(Service service, bool launcher = false, string home = null)
+        {
+            Dir = Path.Combine(Root, "HMScanner");
+            Home = home ?? Path.Combine(Root, "home");
+            Directory.CreateDirectory(Home);
+            Copy(Out, Dir);
+            port = service?.Port ?? 9; // nothing listens on the discard port: no network
+            Start(launcher);
+        }
+
+        public void Start(bool launcher = false)
+        {
+            Proc = new Proc(Path.Combine(Dir, "player"), launcher ? "HMScanner112.exe" : "HMScanner.exe -popupwindow", Dir, info =>
+            {
+                info.EnvironmentVariables["HOME"] = Home;
+                info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(Home, ".config");
+                info.EnvironmentVariables["MONO_IOMAP"] = "all";
+                info.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:" + port;
+                info.EnvironmentVariables["no_proxy"] = "";
+            });
+        }
+
+        public static string FindOut()
+        {
+            for (var d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
+                if (File.Exists(Path.Combine(d.FullName, "out", "HMScanner.exe"))) return Path.Combine(d.FullName, "out");
+            throw new FileNotFoundException("out/HMScanner.exe");
+        }
+
+        public static string TempDir(string name)
+        {
+            string d = Path.Combine(Path.GetTempPath(), "hms-" + name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(d);
+            return d;
+        }
+
+        static void Copy(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (var f in Directory.GetFiles(from)) File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
+            foreach (var d in Directory.GetDirectories(from)) Copy(d, Path.Combine(to, Path.GetFileName(d)));
+        }
+
+        public string Persistent => Path.Combine(Home, ".config", "unity3d", "HMScanner", "HMScanner");
+        public string Prefs => File.ReadAllText(Path.Combine(Home, ".config", "unity3d", "HMScanner", "prefs"));
+
+        /// <summary>Types one command line.</summary>
+        public void Send(string line) { Proc.Process.StandardInput.WriteLine(line); Proc.Process.StandardInput.Flush(); }
+
+        /// <summary>The player's report on one object ("show PATH").</summary>
+        public string Show(string path)
+        {
+            Send("show \"" + path + "\"");
+            return Proc.Expect("^(" + Regex.Escape(path) + ": |no object )");
+        }
+
+        /// <summary>Runs frames until the object's report matches, within the time given.</summary>
+        public string WaitFor(string path, string pattern, int seconds = 60)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            string last;
+            while (!Regex.IsMatch(last = Show(path), pattern))
+            {
+                if (DateTime.UtcNow > end) throw new TimeoutException(last + "\n" + Proc.Err);
+                Send("wait 0.5");
+            }
+            return last;
+        }
+
+        /// <summary>Quits and waits for the end; the log must hold no exception from any callback.</summary>
+        public string Quit()
+        {
+            Send("quit");
+            Assert.True(Proc.Process.WaitForExit(30000), "the program did not end");
+            Proc.Process.WaitForExit();
+            string err = Proc.Err.ToString();
+            Assert.DoesNotContain("[Exception]", err);
+            return err;
+        }
+
+        public void Dispose() { Proc?.Dispose(); }
+    }
+}
