@@ -10,6 +10,7 @@ public class TEXInput_TAL : MonoBehaviour
     public int selectionStart;
     public int selectionLength;
     public bool selectionReversed;
+    private bool changed;
 
     public string text
     {
@@ -20,7 +21,17 @@ public class TEXInput_TAL : MonoBehaviour
             //选区不超出文字范围
             selectionStart = Mathf.Clamp(selectionStart, 0, value.Length);
             selectionLength = Mathf.Clamp(selectionLength, 0, value.Length - selectionStart);
-            onChange.Invoke(value);
+            changed = true;
+        }
+    }
+
+    //与输入框一样，文字改变后在下一帧通知onChange
+    void Update()
+    {
+        if (changed)
+        {
+            changed = false;
+            onChange.Invoke(text);
         }
     }
 
