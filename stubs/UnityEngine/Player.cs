@@ -186,6 +186,7 @@ namespace UnityEngine
                 if (c is Toggle toggle) sb.Append(" isOn=" + toggle.isOn.ToString().ToLower());
                 if (c is Selectable s) sb.Append(" interactable=" + s.interactable.ToString().ToLower());
             }
+            if (go.transform.localPosition.x != 0 || go.transform.localPosition.y != 0) sb.Append(" pos=" + go.transform.localPosition);
             return sb.ToString().Replace("\n", "\\n");
         }
     }
