@@ -23,6 +23,7 @@ namespace UnityEngine
         public static void Run()
         {
             var stdin = Console.OpenStandardInput();
+            Directory.CreateDirectory(Application.persistentDataPath);
             Engine.Frame();
             while (!Engine.quitRequested)
             {
