@@ -86,7 +86,7 @@ public static class Scene
         "Panel/MainPage/List/EditList/revoke", "Panel/MainPage/List/EditList/restore",
         "Panel/MainPage/List/EditList/leftRotate", "Panel/MainPage/List/EditList/rightRotate",
         "Panel/MainPage/List/ToolList/draw", "Panel/MainPage/List/ToolList/findAndReplace", "Panel/MainPage/List/ToolList/FormulaRecognize",
-        "Panel/MainPage/List/ToolList/proofreading", "Panel/MainPage/List/ToolList/ReRecognize",
+        "Panel/MainPage/List/ToolList/proofreading", "Panel/MainPage/List/ToolList/ReRecognize", "Panel/phoneList/bg/exitBtn",
     };
     static readonly string[] DragPanels =
     {
