@@ -32,13 +32,12 @@ namespace HMScanner.Tests
                 app.Send("click Panel/BootPage/boot2/startBtn");
                 A.Contains("active=false", app.Show("Panel/BootPage"));
 
-                // The account list stays while the pointer is on Open (save and PutOut wait for a file), and hides on a click once it left.
+                // The account list stays on a click on Open (save and PutOut wait for a file), and hides on a click elsewhere.
                 app.Send("call Panel/MainPage/List/FileList GameObject.SetActive true");
                 app.Send("click Panel/MainPage/count/phoneBtn");
-                app.Send("hover " + Btns + "Open");
+                app.Send("click " + Btns + "Open");
                 A.Contains("active=false", app.Show("Panel/MainPage/List/FileList/putoutbg"));
                 A.Contains("active=true", app.Show("Panel/MainPage/List/FileList/histories_bg"));
-                app.Send("click Panel/MainPage/Top");
                 A.Contains("active=true", app.Show("Panel/phoneList"));
                 app.Send("hover " + Top + "RotateRight");
                 A.Contains("active=true", app.Show(Top + "RotateRight/tip"));

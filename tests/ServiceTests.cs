@@ -71,7 +71,6 @@ namespace HMScanner.Tests
             {
                 app.Send("click Panel/MainPage/count/phoneBtn");
                 Assert.Contains("active=true", app.Show("Panel/phoneList"));
-                app.Send("hover Panel/phoneList/bg/exitBtn");
                 app.Send("click Panel/phoneList/bg/exitBtn");
                 Assert.Contains("active=false", app.Show("Panel/phoneList"));
                 Assert.Contains("active=true", app.Show(Login));

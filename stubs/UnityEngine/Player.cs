@@ -90,10 +90,7 @@ namespace UnityEngine
                         Click(t.gameObject, cmd == "click" ? 0 : 1);
                         return;
                     case "hover":
-                        if ((t = Find(path)) == null) break;
-                        if (hovered) Send<IPointerExitHandler>(hovered, h => h.OnPointerExit(Pointer(hovered, 0)));
-                        hovered = t.gameObject;
-                        Send<IPointerEnterHandler>(hovered, h => h.OnPointerEnter(Pointer(hovered, 0)));
+                        if ((t = Find(path)) != null) Hover(t.gameObject);
                         break;
                     case "drag":
                         if ((t = Find(path)) == null) break;
@@ -125,8 +122,18 @@ namespace UnityEngine
             return false;
         }
 
+        /// <summary>The pointer leaves the object it was on and enters this one.</summary>
+        static void Hover(GameObject go)
+        {
+            if (hovered == go) return;
+            if (hovered) Send<IPointerExitHandler>(hovered, h => h.OnPointerExit(Pointer(hovered, 0)));
+            hovered = go;
+            Send<IPointerEnterHandler>(go, h => h.OnPointerEnter(Pointer(go, 0)));
+        }
+
         static void Click(GameObject go, int button)
         {
+            Hover(go);
             pointerTarget = go;
             Input.mousePosition = go.transform.position;
             Input.buttonsDown.Add(button);

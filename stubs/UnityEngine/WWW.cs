@@ -38,11 +38,11 @@ namespace UnityEngine
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             this.url = url;
-            task = Task.Run(() =>
+            task = Task.Factory.StartNew(() =>
             {
                 try { result = url.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? File.ReadAllBytes(url.Substring(7).Replace('\\', '/')) : Fetch(postData, headers); }
                 catch (Exception e) { error = e.Message; result = result ?? new byte[0]; }
-            });
+            }, TaskCreationOptions.LongRunning);
         }
 
         byte[] Fetch(byte[] postData, Dictionary<string, string> headers)
@@ -119,7 +119,7 @@ namespace UnityEngine.Networking
 
         public AsyncOperation Send()
         {
-            task = Task.Run(() =>
+            task = Task.Factory.StartNew(() =>
             {
                 try
                 {
@@ -140,7 +140,7 @@ namespace UnityEngine.Networking
                     }
                 }
                 catch (Exception e) { error = e.Message; }
-            });
+            }, TaskCreationOptions.LongRunning);
             return new AsyncOperation { task = task };
         }
         public AsyncOperation SendWebRequest() { return Send(); }

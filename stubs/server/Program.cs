@@ -161,7 +161,7 @@ class Server
                     { "Content-Type", "image/png" }, { "x-oss-callback", "e30=" }, { "x-oss-date", DateTime.UtcNow.ToString("r") } };
                 return Json(new { stat = 1, data = new[] { new { type = "OSS", host = url, vpc_host = url, method = "PUT", request_header = header } } });
             case "appcenter/user/upload/upload_list":
-                string[] files = Directory.Exists(wxFolder) ? Directory.GetFiles(wxFolder).Where(f => Regex.IsMatch(f, @"\.(png|jpe?g|bmp)$", RegexOptions.IgnoreCase)).OrderBy(f => f).ToArray() : new string[0];
+                string[] files = Directory.Exists(wxFolder) ? Directory.GetFiles(wxFolder).Where(f => Regex.IsMatch(f, @"\.(png|jpe?g)$", RegexOptions.IgnoreCase)).OrderBy(f => f).ToArray() : new string[0];
                 return Log("upload_list " + files.Length + " images from " + wxFolder, new { code = 0, data = new { list = files.Select(f => new { url = origin + "/wx/" + Uri.EscapeDataString(Path.GetFileName(f)) }).ToArray() } });
             case "aiscanner/img/ocr/universe":
             case "aiscanner/img/ocr/mathpix":
