@@ -29,11 +29,23 @@ namespace HMScanner.Tests
             };
             env?.Invoke(info);
             Process = Process.Start(info);
-            Process.OutputDataReceived += (s, e) => { if (e.Data != null) { lock (All) All.AppendLine(e.Data); Lines.Add(e.Data); } };
-            Process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (Err) Err.AppendLine(e.Data); };
-            Process.BeginOutputReadLine();
-            Process.BeginErrorReadLine();
+            // Mono's event-based readers sometimes lose a stream: one thread a stream instead.
+            Read(Process.StandardOutput, line => { lock (All) All.AppendLine(line); Lines.Add(line); });
+            Read(Process.StandardError, line => { lock (Err) Err.AppendLine(line); });
         }
+
+        readonly System.Collections.Generic.List<Thread> readers = new System.Collections.Generic.List<Thread>();
+        void Read(StreamReader reader, Action<string> take)
+        {
+            var t = new Thread(() => { for (string line; (line = reader.ReadLine()) != null;) take(line); }) { IsBackground = true };
+            readers.Add(t);
+            t.Start();
+        }
+
+        /// <summary>Waits for the end of the process and of its output.</summary>
+        public bool Ended(int ms) { return Process.WaitForExit(ms) && readers.All(t => t.Join(5000)); }
+
+        public string ErrText { get { lock (Err) return Err.ToString(); } }
 
         /// <summary>The next output line that matches, within the time given.</summary>
         public string Expect(string pattern, int seconds = 30)
@@ -142,7 +154,7 @@ namespace HMScanner.Tests
             string last;
             while (!Regex.IsMatch(last = Show(path), pattern))
             {
-                if (DateTime.UtcNow > end) throw new TimeoutException(last + "\n" + Proc.Err);
+                if (DateTime.UtcNow > end) throw new TimeoutException(last + "\n" + Proc.ErrText);
                 Send("wait 0.5");
             }
             return last;
@@ -152,9 +164,8 @@ namespace HMScanner.Tests
         public string Quit()
         {
             Send("quit");
-            Assert.True(Proc.Process.WaitForExit(30000), "the program did not end");
-            Proc.Process.WaitForExit();
-            string err = Proc.Err.ToString();
+            Assert.True(Proc.Ended(30000), "the program did not end");
+            string err = Proc.ErrText;
             Assert.DoesNotContain("[Exception]", err);
             return err;
         }

@@ -13,7 +13,7 @@ namespace HMScanner.Tests
     public class EditTests
     {
         const string TopBar = "Panel/MainPage/Middle/RightPanel/Top/", Menu = "Panel/RightMouseButtonlist/";
-        static int Count(App app, string s) { app.Show(Text); return Regex.Matches(app.Proc.Err.ToString(), Regex.Escape(s)).Count; }
+        static int Count(App app, string s) { app.Show(Text); return Regex.Matches(app.Proc.ErrText, Regex.Escape(s)).Count; }
 
         [Fact]
         public void EditingPushesTheRevokeStackOncePerChangeAndSetsTheButtons()

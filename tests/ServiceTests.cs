@@ -23,8 +23,8 @@ namespace HMScanner.Tests
         // Runs frames until stderr holds the line.
         static void Logged(App app, string text)
         {
-            for (int i = 0; i < 50 && !app.Proc.Err.ToString().Contains(text); i++) { app.Send("wait 0.2"); Thread.Sleep(200); }
-            Assert.Contains(text, app.Proc.Err.ToString());
+            for (int i = 0; i < 50 && !app.Proc.ErrText.Contains(text); i++) { app.Send("wait 0.2"); Thread.Sleep(200); }
+            Assert.Contains(text, app.Proc.ErrText);
         }
 
         [Fact]
@@ -76,8 +76,8 @@ namespace HMScanner.Tests
                 Assert.Contains("active=true", app.Show(Login));
                 Assert.Matches("token\t\r?\n", app.Prefs);
                 app.Send("click " + Login + "/bg/closeBtn");
-                Assert.True(app.Proc.Process.WaitForExit(30000));
-                Assert.DoesNotContain("[Exception]", app.Proc.Err.ToString());
+                Assert.True(app.Proc.Ended(30000));
+                Assert.DoesNotContain("[Exception]", app.Proc.ErrText);
             }
         }
 
@@ -143,7 +143,7 @@ namespace HMScanner.Tests
                 {
                     Update(app);
                     app.Send("click " + Restart + "/ReStartToast/sure");
-                    Assert.True(app.Proc.Process.WaitForExit(30000));
+                    Assert.True(app.Proc.Ended(30000));
                 }
             }
         }

@@ -25,7 +25,7 @@ public class TEXInput_TAL : MonoBehaviour
         }
     }
 
-    //与输入框一样，文字改变后在下一帧通知onChange
+    //文字改变后在下一帧通知onChange
     void Update()
     {
         if (changed)
