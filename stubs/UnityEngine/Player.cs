@@ -100,7 +100,7 @@ namespace UnityEngine
                     default: Out.WriteLine("unknown command " + cmd); return;
                 }
             }
-            catch (Exception e) { Out.WriteLine(cmd + " failed: " + (e.InnerException ?? e).Message); }
+            catch (Exception e) { Debug.LogException(e.InnerException ?? e); }
             Engine.Frame();
         }
 
@@ -116,7 +116,7 @@ namespace UnityEngine
             {
                 var handlers = t.gameObject.components.OfType<T>().Where(c => !(c is Behaviour b) || b.isActiveAndEnabled).ToList();
                 if (handlers.Count == 0) continue;
-                foreach (var h in handlers) act(h);
+                foreach (var h in handlers) Dispatch(() => act(h));
                 return true;
             }
             return false;
@@ -129,6 +129,13 @@ namespace UnityEngine
             if (hovered) Send<IPointerExitHandler>(hovered, h => h.OnPointerExit(Pointer(hovered, 0)));
             hovered = go;
             Send<IPointerEnterHandler>(go, h => h.OnPointerEnter(Pointer(go, 0)));
+        }
+
+        /// <summary>An exception in an event handler is logged and the frame goes on, as in Unity.</summary>
+        static void Dispatch(Action act)
+        {
+            try { act(); }
+            catch (Exception e) { Debug.LogException(e); }
         }
 
         static void Click(GameObject go, int button)
@@ -148,8 +155,8 @@ namespace UnityEngine
                     var sel = t.gameObject.components.OfType<Selectable>().FirstOrDefault(s => s is Button || s is Toggle);
                     if (sel == null) continue;
                     if (!sel.interactable || !sel.isActiveAndEnabled) Out.WriteLine(t.name + " is not interactable");
-                    else if (sel is Button b) b.onClick.Invoke();
-                    else if (sel is Toggle tg && !(tg.isOn && tg.group != null && !tg.group.allowSwitchOff)) tg.isOn = !tg.isOn;
+                    else if (sel is Button b) Dispatch(b.onClick.Invoke);
+                    else if (sel is Toggle tg && !(tg.isOn && tg.group != null && !tg.group.allowSwitchOff)) Dispatch(() => tg.isOn = !tg.isOn);
                     break;
                 }
             Engine.Frame();
