@@ -18,10 +18,8 @@ namespace UnityEngine
                 return Path.Combine(config, "unity3d", "HMScanner");
             }
         }
-        public static string persistentDataPath
-        {
-            get { string p = Path.Combine(Home, "HMScanner"); Directory.CreateDirectory(p); return p; }
-        }
+        /// <summary>The player makes it at start (Player.Run); CountManager deletes it at quit.</summary>
+        public static string persistentDataPath { get { return Path.Combine(Home, "HMScanner"); } }
         public static void Quit() { Engine.quitRequested = true; }
     }
 
