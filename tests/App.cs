@@ -90,9 +90,12 @@ namespace HMScanner.Tests
         public readonly string Root = TempDir("app"), Dir, Home;
         public Proc Proc;
         readonly int port;
+        readonly bool behindLogin;
 
-        public App(Service service, bool launcher = false, string home = null)
+        /// <summary>behindLogin: each start begins behind the account term check (that the stand-in refuses).</summary>
+        public App(Service service, bool launcher = false, string home = null, bool behindLogin = false)
         {
+            this.behindLogin = behindLogin;
             Dir = Path.Combine(Root, "HMScanner");
             Home = home ?? Path.Combine(Root, "home");
             Directory.CreateDirectory(Home);
@@ -111,6 +114,15 @@ namespace HMScanner.Tests
                 info.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:" + port;
                 info.EnvironmentVariables["no_proxy"] = "";
             });
+            if (behindLogin) BehindLogin();
+        }
+
+        /// <summary>Hides the login page once it shows: at start, or after the term check of a stored token (always refused).</summary>
+        public void BehindLogin()
+        {
+            if (File.Exists(PrefsFile) && Regex.IsMatch(Prefs, "(^|\n)token\t[^\r\n]")) Logged("一年到期");
+            WaitFor("Panel/MainPage/loginPanel", "active=true");
+            Send("call Panel/MainPage/loginPanel GameObject.SetActive false");
         }
 
         public static string FindOut()
@@ -135,7 +147,8 @@ namespace HMScanner.Tests
         }
 
         public string Persistent => Path.Combine(Home, ".config", "unity3d", "HMScanner", "HMScanner");
-        public string Prefs => File.ReadAllText(Path.Combine(Home, ".config", "unity3d", "HMScanner", "prefs"));
+        string PrefsFile => Path.Combine(Home, ".config", "unity3d", "HMScanner", "prefs");
+        public string Prefs => File.ReadAllText(PrefsFile);
 
         /// <summary>Types one command line.</summary>
         public void Send(string line) { Proc.Process.StandardInput.WriteLine(line); Proc.Process.StandardInput.Flush(); }
@@ -158,6 +171,13 @@ namespace HMScanner.Tests
                 Send("wait 0.5");
             }
             return last;
+        }
+
+        /// <summary>Runs frames until stderr holds the line.</summary>
+        public void Logged(string text)
+        {
+            for (int i = 0; i < 50 && !Proc.ErrText.Contains(text); i++) { Send("wait 0.2"); Thread.Sleep(200); }
+            Assert.Contains(text, Proc.ErrText);
         }
 
         /// <summary>Quits and waits for the end; the log must hold no exception from any callback.</summary>

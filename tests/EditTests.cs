@@ -19,7 +19,7 @@ namespace HMScanner.Tests
         public void EditingPushesTheRevokeStackOncePerChangeAndSetsTheButtons()
         {
             using (var service = new Service())
-            using (var app = new App(service))
+            using (var app = new App(service, behindLogin: true))
             {
                 Cache(app, 0, "一行");
                 Open(app, Page(app.Root, "a.png", false, "Alpha"));
@@ -42,7 +42,7 @@ namespace HMScanner.Tests
         public void APhotoBlockBecomesAPictureThatIsSelectedAndDeleted()
         {
             using (var service = new Service())
-            using (var app = new App(service))
+            using (var app = new App(service, behindLogin: true))
             {
                 Open(app, Page(app.Root, "a.png", true, "Alpha", "Bravo", "Charlie"));
                 Done(app, 1);
@@ -66,7 +66,7 @@ namespace HMScanner.Tests
         public void TheMenuRotatesAndDeletesPagesButNotWhileRecognitionRuns()
         {
             using (var service = new Service())
-            using (var app = new App(service))
+            using (var app = new App(service, behindLogin: true))
             {
                 Cache(app, 0, "x");
                 Open(app, Page(app.Root, "a.png", false, "Alpha"));

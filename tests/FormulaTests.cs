@@ -19,7 +19,7 @@ namespace HMScanner.Tests
         [Fact]
         public void TheEditorSwitchesCategoriesInsertsCommandsAndCopies()
         {
-            using (var app = new App(null))
+            using (var app = new App(null, behindLogin: true))
             {
                 Open(app, Ed);
                 Assert.Contains("active=true children=25", app.Show(Pools + "xila"));
@@ -52,7 +52,8 @@ namespace HMScanner.Tests
             string code = service.Proc.Expect("send_msg 13800138000 code").Split(' ')[3];
             app.Send("type Panel/MainPage/loginPanel/bg/password " + code);
             app.Send("click Panel/MainPage/loginPanel/bg/loginBtn");
-            service.Proc.Expect(" token ");
+            app.Logged("一年到期");
+            app.BehindLogin();
             using (var bmp = new Bitmap(400, 120))
             using (var g = Graphics.FromImage(bmp))
             {

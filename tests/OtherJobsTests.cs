@@ -22,7 +22,7 @@ namespace HMScanner.Tests
         [Fact]
         public void TutorialHoverDragAndLoadingDotsWork()
         {
-            using (var app = new App(null))
+            using (var app = new App(null, behindLogin: true))
             {
                 app.Send("call Panel/BootPage GameObject.SetActive true");
                 app.Send("call Panel/BootPage/boot1 GameObject.SetActive true");

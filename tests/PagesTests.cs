@@ -66,7 +66,7 @@ namespace HMScanner.Tests
         public void OpeningImagesAndAPdfAddsTheirPagesAndRecentEntries()
         {
             using (var service = new Service())
-            using (var app = new App(service))
+            using (var app = new App(service, behindLogin: true))
             {
                 Open(app, Page(app.Root, "a.png", false, "Alpha"));
                 Open(app, Page(app.Root, "b.jpg", false, "Bravo"));
@@ -93,7 +93,7 @@ namespace HMScanner.Tests
         public void RecognitionInQueueOrderFillsTheTextCachesItAndEnablesTheButtons()
         {
             using (var service = new Service())
-            using (var app = new App(service))
+            using (var app = new App(service, behindLogin: true))
             {
                 Open(app, Page(app.Root, "a.png", false, "Alpha"));
                 Open(app, Page(app.Root, "b.png", false, "Bravo"));
@@ -112,7 +112,7 @@ namespace HMScanner.Tests
         public void SelectingAPageShowsItsImageAndCachedTextAndACachedPageIsNotSent()
         {
             using (var service = new Service())
-            using (var app = new App(service))
+            using (var app = new App(service, behindLogin: true))
             {
                 Cache(app, 0, "缓存0");
                 Cache(app, 1, "缓存1");
@@ -133,7 +133,7 @@ namespace HMScanner.Tests
         public void PausingHoldsTheQueueUntilContinued()
         {
             using (var service = new Service())
-            using (var app = new App(service))
+            using (var app = new App(service, behindLogin: true))
             {
                 Open(app, Pdf(app.Root, "c", 3));
                 app.WaitFor(List, "children=3\\b");
@@ -155,7 +155,7 @@ namespace HMScanner.Tests
         public void ARecentFileOpensAgainAndADeletedOneIsReported()
         {
             using (var service = new Service())
-            using (var app = new App(service))
+            using (var app = new App(service, behindLogin: true))
             {
                 string a = Page(app.Root, "a.png", false, "Alpha");
                 Cache(app, 0, "x");
@@ -179,7 +179,7 @@ namespace HMScanner.Tests
         public void WeChatSyncLoadsNewImagesOnlyElseSaysThereAreNone()
         {
             using (var service = new Service())
-            using (var app = new App(service))
+            using (var app = new App(service, behindLogin: true))
             {
                 Page(service.WxFolder, "wx.png", false, "Alpha");
                 app.Send("click Panel/MainPage/Tools_left/WX");

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Xunit;
 
 namespace HMScanner.Tests
@@ -19,13 +18,6 @@ namespace HMScanner.Tests
         }
 
         static void Toasts(App app, string text) => app.WaitFor(Toast, "active=true .*text=\"" + text + "\"", 10);
-
-        // Runs frames until stderr holds the line.
-        static void Logged(App app, string text)
-        {
-            for (int i = 0; i < 50 && !app.Proc.ErrText.Contains(text); i++) { app.Send("wait 0.2"); Thread.Sleep(200); }
-            Assert.Contains(text, app.Proc.ErrText);
-        }
 
         [Fact]
         public void SignInStoresTheTokenAndTheRefusedTermShowsTheLoginPage()
@@ -52,13 +44,20 @@ namespace HMScanner.Tests
                 string token = Regex.Match(service.Proc.Expect("login 13800138000 token"), @"\w+$").Value;
                 service.Proc.Expect("add_use_count refused");
                 app.WaitFor(Login, "active=true");
-                Logged(app, "一年到期");
+                app.Logged("一年到期");
                 Assert.Contains("token\t" + token, app.Prefs);
+                // The login page covers the main page: neither a scene binding nor a click gets past it.
+                app.Send("call . FirstPageManager.OnClickFileIconButton");
+                app.Proc.Expect("^\\. is covered by " + Login);
+                app.Send("click Panel/MainPage/count/phoneBtn");
+                app.Proc.Expect("phoneBtn is covered by " + Login);
+                Assert.Contains("active=false", app.Show("Panel/phoneList"));
+                Assert.DoesNotContain("选择图片或PDF文件", app.Proc.ErrText);
                 app.Quit();
                 // The stored token signs in at the next start, and is refused the same way.
                 app.Start();
                 service.Proc.Expect("add_use_count refused");
-                Logged(app, "一年到期");
+                app.Logged("一年到期");
                 Assert.Contains("active=true", app.Show(Login));
                 app.Quit();
             }
@@ -67,7 +66,8 @@ namespace HMScanner.Tests
         [Fact]
         public void SignOutClearsTheTokenAndClosingTheLoginPageEnds()
         {
-            using (var app = new App(null, home: Home()))
+            using (var service = new Service())
+            using (var app = new App(service, home: Home(), behindLogin: true))
             {
                 app.Send("click Panel/MainPage/count/phoneBtn");
                 Assert.Contains("active=true", app.Show("Panel/phoneList"));
@@ -85,7 +85,7 @@ namespace HMScanner.Tests
         public void FeedbackChecksTextAndEmailThenSendsAndHelpOpensAndCloses()
         {
             using (var service = new Service())
-            using (var app = new App(service, home: Home()))
+            using (var app = new App(service, home: Home(), behindLogin: true))
             {
                 app.Send("call . FirstPageManager.FeedbackBtnDown");
                 app.Send("click " + Fb + "Submit");
@@ -126,7 +126,7 @@ namespace HMScanner.Tests
         {
             using (var service = new Service("1.2.0"))
             {
-                using (var app = new App(service))
+                using (var app = new App(service, behindLogin: true))
                 {
                     Update(app);
                     Assert.True(File.Exists(Path.Combine(app.Root, "HMScanner32_bit1.2.0", "HMScanner1.2.0.exe")));
@@ -139,7 +139,7 @@ namespace HMScanner.Tests
                     Toasts(app, "已是最新版本！");
                     app.Quit();
                 }
-                using (var app = new App(service))
+                using (var app = new App(service, behindLogin: true))
                 {
                     Update(app);
                     app.Send("click " + Restart + "/ReStartToast/sure");
@@ -152,7 +152,7 @@ namespace HMScanner.Tests
         public void TheSameVersionIsTheLatest()
         {
             using (var service = new Service())
-            using (var app = new App(service))
+            using (var app = new App(service, behindLogin: true))
             {
                 app.Send("call . FirstPageManager.OnUpdateBtnClickDown");
                 Toasts(app, "已是最新版本！");
@@ -165,7 +165,7 @@ namespace HMScanner.Tests
         public void StartSendsTheInstallEventOnceAndDeletesTheOlderVersion()
         {
             using (var service = new Service())
-            using (var app = new App(service, home: Home()))
+            using (var app = new App(service, home: Home(), behindLogin: true))
             {
                 service.Proc.Expect("action=install");
                 app.Quit();

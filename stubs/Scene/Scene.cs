@@ -49,6 +49,8 @@ public static class Scene
         textArea.Find("Placeholder");
         textArea.Find("Caret");
         ((RectTransform)textArea).sizeDelta = new Vector2(700, 390);
+        // The login page lies over the main page.
+        Player.Covers["Panel/MainPage/loginPanel"] = "Panel/MainPage";
         // The formula palette's category buttons: pressed (2x2) and unpressed (1x1) sprites.
         foreach (string sort in "xila jihe eryuan guanxi fuhao".Split(' '))
             ui.Find("Panel/CapturePanel/FormulaPanel/bg/character/btnBG/" + sort).GetComponent<Button>().spriteState = new SpriteState { pressedSprite = Sprite.Create(null, new Rect(0, 0, 2, 2), Vector2.zero), disabledSprite = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero) };

@@ -18,6 +18,8 @@ namespace UnityEngine
         internal static GameObject pointerTarget;
         static GameObject hovered;
         public static TextWriter Out = Console.Out;
+        /// <summary>What covers what (declared by the scene): while the cover is shown, the user reaches nothing it covers.</summary>
+        public static readonly Dictionary<string, string> Covers = new Dictionary<string, string>();
 
         /// <summary>Runs the first frame, then one command at a time until quit or the end of input.</summary>
         public static void Run()
@@ -69,6 +71,7 @@ namespace UnityEngine
             Transform t = null;
             try
             {
+                if ("click rightclick hover drag type call".Split(' ').Contains(cmd) && Covered(path, cmd == "call")) return;
                 switch (cmd)
                 {
                     case "": return;
@@ -102,6 +105,26 @@ namespace UnityEngine
             }
             catch (Exception e) { Debug.LogException(e.InnerException ?? e); }
             Engine.Frame();
+        }
+
+        /// <summary>A user's action on what a shown cover covers, or a scene binding (the covered page's buttons) while it is shown.</summary>
+        static bool Covered(string path, bool call)
+        {
+            Transform root = GameObject.FindGameObjectWithTag("UI").transform, t = root.Lookup(path);
+            foreach (var c in Covers)
+            {
+                Transform cover = root.Lookup(c.Key);
+                if (t == null || cover == null || !cover.gameObject.activeInHierarchy || Below(t, cover) || !call && !Below(t, root.Lookup(c.Value))) continue;
+                Out.WriteLine(path + " is covered by " + c.Key);
+                return true;
+            }
+            return false;
+        }
+
+        static bool Below(Transform t, Transform above)
+        {
+            for (; t != null; t = t.parent) if (t == above) return true;
+            return false;
         }
 
         static PointerEventData Pointer(GameObject go, int button)
