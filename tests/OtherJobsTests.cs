@@ -146,7 +146,7 @@ namespace HMScanner.Tests
             A.Equal("900150983cd24fb0d6963f7d28e17f72", LoadManager.GetMD5Hash(Encoding.ASCII.GetBytes("abc")));
             A.Equal("%61%e4%b8%ad", LoadManager.UrlEncode("a中"));
             A.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", LoadManager.Sha1Signature("abc"));
-            A.InRange(long.Parse(new LoadManager().Timer()), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - 86400000, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + 86400000);
+            A.InRange(long.Parse(new LoadManager().Timer()), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - 60000, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
 
             string dir = App.TempDir("calls");
             Directory.CreateDirectory("C:/AIScanner");

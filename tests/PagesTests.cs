@@ -130,14 +130,16 @@ namespace HMScanner.Tests
         }
 
         [Fact]
-        public void PausingHoldsTheQueueUntilContinued()
+        public void PausingHoldsTheQueueAndContinuingAddsThePagesMadeMeanwhile()
         {
             using (var service = new Service())
             using (var app = new App(service, behindLogin: true))
             {
+                // Paused at once, a frame (one page) after the first page: the PDF's last page comes while paused.
                 Open(app, Pdf(app.Root, "c", 3));
-                app.WaitFor(List, "children=3\\b");
+                for (int i = 0; i < 1000 && !Regex.IsMatch(app.Show(List), "children=[1-9]"); i++) app.Send("wait 0.001");
                 app.Send("click " + Slider + "/stopOrContinue");
+                app.WaitFor(List, "children=3\\b");
                 Assert.Contains("text=\"继续\"", app.Show(Slider + "/stopOrContinue/Text"));
                 string page = app.Show(Slider + "/page");
                 app.Send("wait 3");
@@ -146,7 +148,8 @@ namespace HMScanner.Tests
                 app.Send("click " + Slider + "/stopOrContinue");
                 Assert.Contains("text=\"暂停\"", app.Show(Slider + "/stopOrContinue/Text"));
                 Done(app, 3);
-                Assert.True(File.Exists(Path.Combine(app.Persistent, "Item2", "Item2.json")));
+                Assert.Contains("Page 2", File.ReadAllText(Path.Combine(app.Persistent, "Item2", "Item2.json")));
+                Assert.Contains("text=\"3/3\"", app.Show(Slider + "/page"));
                 app.Quit();
             }
         }

@@ -484,7 +484,7 @@ public class LoadManager : MonoBehaviour
 
     public string Timer()
     { //返回距1970.1.1 0:0:0.0 的毫秒数  
-        DateTime d1 = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1, 0, 0, 0, 0));
+        DateTime d1 = new System.DateTime(1970, 1, 1, 0, 0, 0, 0, DateTimeKind.Utc);
         long t = ((DateTime.UtcNow.Ticks - d1.Ticks) / 10000);
         return t.ToString();
     }
