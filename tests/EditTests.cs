@@ -12,7 +12,7 @@ namespace HMScanner.Tests
 {
     public class EditTests
     {
-        const string TopBar = "Panel/MainPage/Middle/RightPanel/Top/", Menu = "Panel/RightMouseButtonlist/";
+        const string TopBar = "Panel/MainPage/Middle/RightPanel/Top/", Menu = "Panel/RightMouseButtonlist(Clone)/";
         static int Count(App app, string s) { app.Show(Text); return Regex.Matches(app.Proc.ErrText, Regex.Escape(s)).Count; }
 
         [Fact]
@@ -34,30 +34,61 @@ namespace HMScanner.Tests
                 Assert.Contains("interactable=true", app.Show(TopBar + "Revoke"));
                 Assert.Contains("interactable=false", app.Show(TopBar + "Restore"));
                 Assert.Contains("interactable=true", app.Show("Panel/MainPage/List/EditList/revoke"));
+                // Revoke twice brings back the earlier texts, restore the later one; their changes are not pushed again.
+                app.Send("type \"" + Text + "\" 四行");
+                app.Send("click " + TopBar + "Revoke");
+                Assert.Contains("input=\"三行\"", app.Show(Text));
+                app.Send("click Panel/MainPage/List/EditList/revoke");
+                Assert.Contains("input=\"一行\\n二行\"", app.Show(Text));
+                Assert.Contains("interactable=true", app.Show(TopBar + "Restore"));
+                app.Send("click " + TopBar + "Restore");
+                Assert.Contains("input=\"三行\"", app.Show(Text));
+                Assert.Equal(1, Count(app, "RevokeStack.Push=>三行"));
+                Assert.Contains("interactable=true", app.Show("Panel/MainPage/List/EditList/restore"));
+                app.Send("type \"" + Text + "\" 五行");
+                Assert.Contains("interactable=false", app.Show(TopBar + "Restore"));
+                app.Send("click " + TopBar + "Revoke");
+                app.Send("click " + TopBar + "Revoke");
+                app.Send("click " + TopBar + "Revoke");
+                Assert.Contains("input=\"一行\"", app.Show(Text));
+                Assert.Contains("interactable=false", app.Show(TopBar + "Revoke"));
                 app.Quit();
             }
         }
 
         [Fact]
-        public void APhotoBlockBecomesAPictureThatIsSelectedAndDeleted()
+        public void PhotoBlocksBecomePicturesThatAreSelectedDeletedMovedAndKeptWithThePage()
         {
             using (var service = new Service())
             using (var app = new App(service, behindLogin: true))
             {
                 Open(app, Page(app.Root, "a.png", true, "Alpha", "Bravo", "Charlie"));
-                Done(app, 1);
+                Open(app, Page(app.Root, "b.png", false, "Delta"));
+                Done(app, 2);
                 string parent = Path.GetDirectoryName(Text).Replace('\\', '/'), pic = parent + "/pic_0";
-                Assert.Matches("children=4\\b", app.Show(parent));
-                Assert.Matches("sprite=\\d+x\\d+", app.Show(pic));
+                // Three lines and two pictures: the area's height follows at once; a picture's x is mapped into its width.
+                Assert.Matches("children=5 .*size=\\(700, 540\\)", app.Show(parent));
+                Assert.Matches("sprite=\\d+x\\d+ pos=\\(17\\d, -21, 0\\)", app.Show(pic));
                 app.Send("click \"" + pic + "\"");
                 Assert.Contains("color=RGBA(0.84", app.Show(pic));
                 app.Send("click \"" + Text + "\"");
                 Assert.Contains("color=RGBA(1, 1", app.Show(pic));
                 app.Send("key Delete");
-                Assert.Matches("children=4\\b", app.Show(parent));
+                Assert.Matches("children=5\\b", app.Show(parent));
                 app.Send("click \"" + pic + "\"");
                 app.Send("key Backspace");
+                Assert.Matches("children=4\\b", app.Show(parent));
+                // The page keeps its edits: the text, the deleted picture gone and the other where it was moved.
+                app.Send("drag \"" + parent + "/pic_1\" 50 -42");
+                string moved = Regex.Match(app.Show(parent + "/pic_1"), "pos=.*").Value;
+                app.Send("type \"" + Text + "\" Alpha\\n改");
+                app.Send("click \"" + List + "/Item_1/Toggle\"");
+                Assert.Contains("input=\"Delta\"", app.Show(Text));
                 Assert.Matches("children=3\\b", app.Show(parent));
+                app.Send("click \"" + List + "/Item_0/Toggle\"");
+                Assert.Contains("input=\"Alpha\\n改\"", app.Show(Text));
+                Assert.Matches("children=4\\b", app.Show(parent));
+                Assert.EndsWith(moved, app.Show(pic));
                 app.Quit();
             }
         }

@@ -15,7 +15,7 @@ namespace HMScanner.Tests
             Slider = "Panel/MainPage/BottomPanel/Slider", Draw = "Panel/MainPage/List/ToolList/draw",
             Histories = "Panel/MainPage/List/FileList/histories_bg/histories";
 
-        /// <summary>A 600x800 page with the given lines (a noisy photo block under the second when asked, a black mark top left).</summary>
+        /// <summary>A 600x800 page with the given lines (a noisy photo block between each two lines when asked, a black mark top left).</summary>
         internal static string Page(string dir, string name, bool photo, params string[] lines)
         {
             string file = Path.Combine(dir, name);
@@ -25,11 +25,11 @@ namespace HMScanner.Tests
             {
                 g.Clear(Color.White);
                 g.FillRectangle(Brushes.Black, 0, 0, 20, 20);
-                for (int i = 0; i < lines.Length; i++) g.DrawString(lines[i], f, Brushes.Black, 40, 40 + i * 80 + (photo && i > 1 ? 320 : 0));
+                for (int i = 0; i < lines.Length; i++) g.DrawString(lines[i], f, Brushes.Black, 40, 40 + i * (photo ? 340 : 80));
                 var r = new System.Random(1);
-                if (photo)
-                    for (int x = 0; x < 300; x += 4) for (int y = 0; y < 250; y += 4)
-                            using (var br = new SolidBrush(Color.FromArgb(r.Next(256), r.Next(256), r.Next(256)))) g.FillRectangle(br, 150 + x, 220 + y, 4, 4);
+                for (int i = 0; photo && i + 1 < lines.Length; i++)
+                    for (int x = 0; x < 300; x += 4) for (int y = 0; y < 200; y += 4)
+                            using (var br = new SolidBrush(Color.FromArgb(r.Next(256), r.Next(256), r.Next(256)))) g.FillRectangle(br, 150 + x, 140 + i * 340 + y, 4, 4);
                 b.Save(file, name.EndsWith(".png") ? ImageFormat.Png : ImageFormat.Jpeg);
             }
             return file;

@@ -41,8 +41,14 @@ public class ClickImageDown : MonoBehaviour, IPointerClickHandler
     #region 选中图片
     public void OnClickImageDown(bool isOn)
     {
+        ImageManager manager = ImageManager._instance;
         if (!isOn)
         {
+            //离开此页时保存编辑后的文字和图片
+            if (manager.selectImageItemIndex == transform.parent.name)
+            {
+                manager.OCRIdentifyEditDic[id] = new Result { text = manager.TextField.text, PicRealIndex = manager.PicRealIndex, PicRealPos_X = manager.PicRealPos_X, textures = manager.subTexture };
+            }
             return;
         }
         ImageManager._instance.selectImageItemIndex = transform.parent.name;
@@ -54,9 +60,9 @@ public class ClickImageDown : MonoBehaviour, IPointerClickHandler
         tex.LoadImage(File.ReadAllBytes(dir + ".png"));
         ImageManager._instance.smallImage.sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), Vector2.zero);
 
-        //读取缓存的识别结果
-        Result result = null;
-        if (File.Exists(dir + "/Item" + id + ".json"))
+        //已识别（编辑过）的结果，没有时读取缓存的识别结果
+        Result result;
+        if (!manager.OCRIdentifyEditDic.TryGetValue(id, out result) && File.Exists(dir + "/Item" + id + ".json"))
         {
             result = JsonMapper.ToObject<Result>(File.ReadAllText(dir + "/Item" + id + ".json"));
             result.textures = new Texture2D[result.PicRealIndex.Length];
@@ -110,6 +116,9 @@ public class ClickImageDown : MonoBehaviour, IPointerClickHandler
             pic.AddComponent<ImageEdit>();
         }
         manager.UpdateDetail();
+        //更新识别文字区高度
+        RectTransform area = parent.GetComponent<RectTransform>();
+        area.sizeDelta = new Vector2(area.sizeDelta.x, (manager.ImageDetail.Count * 30) + 90 + 300);
         //撤回栈只有初始状态
         manager.RevokeStack.Clear();
         manager.RevokeStack.Push(manager.TextField.text);
@@ -179,6 +188,8 @@ public class ClickImageDown : MonoBehaviour, IPointerClickHandler
             //从原图截取图片（图片坐标y从上往下，Texture2D从下往上）
             Texture2D page = new Texture2D(2, 2);
             page.LoadImage(File.ReadAllBytes(Application.persistentDataPath + "/Item" + id + ".png"));
+            //图片在原图中的x按比例换算到文本区宽度内
+            float areaWidth = ImageManager._instance.TextField.transform.parent.GetComponent<RectTransform>().sizeDelta.x;
             for (int i = 0; i < pictures.Count; i++)
             {
                 int x = (int)pictures[i]["x"];
@@ -186,7 +197,7 @@ public class ClickImageDown : MonoBehaviour, IPointerClickHandler
                 int width = (int)pictures[i]["width"];
                 int height = (int)pictures[i]["height"];
                 result.PicRealIndex[i] = (int)pictures[i]["index"];
-                result.PicRealPos_X[i] = x;
+                result.PicRealPos_X[i] = (int)(x * areaWidth / page.width);
                 Texture2D tex = new Texture2D(width, height);
                 tex.SetPixels(page.GetPixels(x, page.height - y - height, width, height));
                 tex.Apply();

@@ -77,6 +77,10 @@ public class SecondPageManager : MonoBehaviour
     /// 右键菜单
     /// </summary>
     public GameObject RightMouseButtonlist;
+    /// <summary>
+    /// 右键菜单预制体（按钮leftRotateBtn rightRotateBtn deleteBtn deleteAllBtn，挂RightMouseBtnListManager）
+    /// </summary>
+    public GameObject rightMouseButtonlistPrefab;
 
     public bool UpAndDownArrow;
     public bool RightDownCanInstantiate = true;
@@ -150,6 +154,11 @@ public class SecondPageManager : MonoBehaviour
 
     private void Start()
     {
+        //撤回 恢复
+        RevokeBtn.onClick.AddListener(Revoke);
+        editList_RevokeBtn.onClick.AddListener(Revoke);
+        RestoreBtn.onClick.AddListener(Restore);
+        editList_RestoreBtn.onClick.AddListener(Restore);
         //同步微信小程序发送的图片
         loadImageFromWXBtn.onClick.AddListener(() =>
         {
@@ -185,11 +194,46 @@ public class SecondPageManager : MonoBehaviour
         {
             Destroy(RightMouseButtonlist);
         }
-        RightMouseButtonlist = new GameObject("RightMouseButtonlist");
-        RightMouseButtonlist.transform.SetParent(uiRoot.Find("Panel"), false);
-        //按钮leftRotateBtn rightRotateBtn deleteBtn deleteAllBtn由RightMouseBtnListManager获取
-        RightMouseButtonlist.AddComponent<RightMouseBtnListManager>();
+        RightMouseButtonlist = Instantiate(rightMouseButtonlistPrefab, uiRoot.Find("Panel"));
         rightMouseBtnToDelete = itemName;
+    }
+    #endregion
+
+    #region 撤回 恢复
+    /// <summary>
+    /// 撤回：当前文本进入恢复栈，显示撤回栈中上一次的文本
+    /// </summary>
+    private void Revoke()
+    {
+        ImageManager manager = ImageManager._instance;
+        manager.ReStoreStack.Push(manager.RevokeStack.Pop());
+        SetRevokeOrRestoreText(manager.RevokeStack.Peek());
+    }
+
+    /// <summary>
+    /// 恢复：恢复栈顶的文本回到撤回栈并显示
+    /// </summary>
+    private void Restore()
+    {
+        ImageManager manager = ImageManager._instance;
+        manager.RevokeStack.Push(manager.ReStoreStack.Pop());
+        SetRevokeOrRestoreText(manager.RevokeStack.Peek());
+    }
+
+    /// <summary>
+    /// 撤回和恢复按钮改变的文本不上报；撤回栈只剩初始状态时不可撤回，恢复栈为空时不可恢复
+    /// </summary>
+    private void SetRevokeOrRestoreText(string text)
+    {
+        ImageManager manager = ImageManager._instance;
+        manager.ReportOperation = false;
+        manager.TextField.text = text;
+        bool canRevoke = manager.RevokeStack.Count > 1;
+        bool canRestore = manager.ReStoreStack.Count > 0;
+        RevokeBtn.interactable = canRevoke;
+        ButtonManager.Instance().Setinteractable(editList_RevokeBtn, canRevoke);
+        RestoreBtn.interactable = canRestore;
+        ButtonManager.Instance().Setinteractable(editList_RestoreBtn, canRestore);
     }
     #endregion
 

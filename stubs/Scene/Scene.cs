@@ -60,7 +60,7 @@ public static class Scene
         root.AddComponent<LoadManager>();
         root.AddComponent<CountManager>().fileHistoryPrefab = HistoryPrefab();
         root.AddComponent<FirstPageManager>().imageItemPrefab = PageItemPrefab();
-        root.AddComponent<SecondPageManager>();
+        root.AddComponent<SecondPageManager>().rightMouseButtonlistPrefab = RightMouseButtonlistPrefab();
         root.AddComponent<UpdateManager>();
         root.AddComponent<FormulaRecognize>();
         root.AddComponent<SkinColor>();
@@ -117,6 +117,15 @@ public static class Scene
         left.toggle = toggle.GetComponent<Toggle>();
         left.clickImageDown = toggle.gameObject.AddComponent<ClickImageDown>();
         return item;
+    }
+
+    /// <summary>The right-click menu of a page: RightMouseBtnListManager and the four buttons it looks up.</summary>
+    static GameObject RightMouseButtonlistPrefab()
+    {
+        var list = GameObject.CreateAsset("RightMouseButtonlist");
+        list.AddComponent<RightMouseBtnListManager>();
+        foreach (string button in new[] { "leftRotateBtn", "rightRotateBtn", "deleteBtn", "deleteAllBtn" }) list.transform.Find(button).GetComponent<Button>();
+        return list;
     }
 
     /// <summary>An entry of the recent files: a Button with OnClickHistoryItem, its "Text" and type "Image".</summary>

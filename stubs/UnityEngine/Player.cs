@@ -225,6 +225,7 @@ namespace UnityEngine
                 if (c is Selectable s) sb.Append(" interactable=" + s.interactable.ToString().ToLower());
             }
             if (go.transform.localPosition.x != 0 || go.transform.localPosition.y != 0) sb.Append(" pos=" + go.transform.localPosition);
+            if (go.transform is RectTransform rt && (rt.sizeDelta.x != 0 || rt.sizeDelta.y != 0)) sb.Append(" size=" + rt.sizeDelta);
             return sb.ToString().Replace("\n", "\\n");
         }
     }
