@@ -51,14 +51,14 @@ public class ClickImageDown : MonoBehaviour, IPointerClickHandler
             }
             return;
         }
-        ImageManager._instance.selectImageItemIndex = transform.parent.name;
-        ImageManager._instance.selectImagePath = path;
+        manager.selectImageItemIndex = transform.parent.name;
+        manager.selectImagePath = path;
         SecondPageManager._instance.selectFileName.text = path + "     一共 " + SecondPageManager._instance.content.childCount + " 页";
 
         string dir = Application.persistentDataPath + "/Item" + id;
         Texture2D tex = new Texture2D(2, 2);
         tex.LoadImage(File.ReadAllBytes(dir + ".png"));
-        ImageManager._instance.smallImage.sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), Vector2.zero);
+        manager.smallImage.sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), Vector2.zero);
 
         //已识别（编辑过）的结果，没有时读取缓存的识别结果
         Result result;

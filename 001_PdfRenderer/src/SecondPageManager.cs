@@ -169,12 +169,16 @@ public class SecondPageManager : MonoBehaviour
         {
             stopRecognizeFile = !stopRecognizeFile;
             stopOrContinueRecognizeText.text = stopRecognizeFile ? "继续" : "暂停";
+            if (stopRecognizeFile)
+            {
+                return;
+            }
             //继续时，暂停期间加入的未识别图片进入识别队列
             FirstPageManager first = FirstPageManager._instance;
             foreach (Transform item in content)
             {
                 int id = item.GetComponent<LeftImageItem>().clickImageDown.id;
-                if (!stopRecognizeFile && !first.hasIdentifyItem.Contains(item.name) && !first.ToIdentifyItem.Contains(item.name)
+                if (!first.hasIdentifyItem.Contains(item.name) && !first.ToIdentifyItem.Contains(item.name)
                     && !File.Exists(Application.persistentDataPath + "/Item" + id + "/Item" + id + ".json"))
                 {
                     first.ToIdentifyItem.Enqueue(item.name);
