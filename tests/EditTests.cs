@@ -89,6 +89,13 @@ namespace HMScanner.Tests
                 Assert.Contains("input=\"Alpha\\n改\"", app.Show(Text));
                 Assert.Matches("children=4\\b", app.Show(parent));
                 Assert.EndsWith(moved, app.Show(pic));
+                // Opening a PDF while the page is shown keeps its new edits as well.
+                app.Send("type \"" + Text + "\" Alpha\\n改二");
+                Open(app, Pdf(app.Root, "c", 1));
+                Done(app, 3);
+                app.Send("click \"" + List + "/Item_0/Toggle\"");
+                Assert.Contains("input=\"Alpha\\n改二\"", app.Show(Text));
+                Assert.Matches("children=4\\b", app.Show(parent));
                 app.Quit();
             }
         }

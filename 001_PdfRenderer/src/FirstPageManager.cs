@@ -556,9 +556,9 @@ public class FirstPageManager : MonoBehaviour {
 
                 if (GetFile) {
                     GetFile = false;
+                    leftImageItem.toggle.isOn = true;
                     ImageManager._instance.selectImageItemIndex = go.transform.name;
                     ImageManager._instance.selectImagePath = (PDFFileName + "_" + pdfIndex).ToString();
-                    leftImageItem.toggle.isOn = true;
                 }
 
                 if (!SecondPageManager._instance.stopRecognizeFile) {
