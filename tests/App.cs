@@ -106,7 +106,8 @@ namespace HMScanner.Tests
 
         public void Start(bool launcher = false)
         {
-            Proc = new Proc(Path.Combine(Dir, "player"), launcher ? "HMScanner112.exe" : "HMScanner.exe -popupwindow", Dir, info =>
+            // The launcher from another working folder (as a shortcut starts it), the program in its own folder.
+            Proc = new Proc(Path.Combine(Dir, "player"), launcher ? "\"" + Path.Combine(Dir, "HMScanner112.exe") + "\"" : "HMScanner.exe -popupwindow", launcher ? Root : Dir, info =>
             {
                 info.EnvironmentVariables["HOME"] = Home;
                 info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(Home, ".config");

@@ -25,11 +25,12 @@ namespace HMScanner.Tests
         }
 
         [Fact]
-        public void TheLauncherStartsTheProgramFromItsWorkingFolder()
+        public void TheLauncherStartsTheProgramFromItsOwnFolder()
         {
             using (var app = new App(null, launcher: true))
             {
                 Assert.Contains("active=true", app.Show(Login));
+                Assert.False(Directory.Exists(Path.Combine(app.Root, "C:")));
                 app.Send("quit");
             }
         }

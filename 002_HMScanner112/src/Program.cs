@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 
 namespace HMScanner1._1._2
 {
@@ -10,8 +11,9 @@ namespace HMScanner1._1._2
             try
             {
 
-                // Resolves against the working folder, not the folder holding this program.
-                Process.Start(Environment.CurrentDirectory + "\\HMScanner.exe", " -popupwindow");
+                // Starts HMScanner.exe from the folder holding this program, with that folder as its working folder.
+                string dir = AppDomain.CurrentDomain.BaseDirectory;
+                Process.Start(new ProcessStartInfo(Path.Combine(dir, "HMScanner.exe"), " -popupwindow") { WorkingDirectory = dir });
 
             }
             catch (Exception)
