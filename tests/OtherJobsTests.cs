@@ -210,6 +210,8 @@ namespace HMScanner.Tests
                 A.True(SendEmail.SendMail("a@qq.com", "pw", "b@qq.com", "反馈", "正文"));
                 A.True(server.Join(30000));
                 A.Contains("b@qq.com", mail);
+                listener.Stop();
+                A.False(SendEmail.SendMail("a@qq.com", "pw", "b@qq.com", "反馈", "正文"));
             }
             finally { File.WriteAllText("/etc/hosts", hosts); listener.Stop(); }
         }

@@ -71,18 +71,20 @@ namespace HMScanner.Tests
                 Open(app, Page(app.Root, "a.png", false, "Alpha"));
                 Open(app, Page(app.Root, "b.jpg", false, "Bravo"));
                 Open(app, Pdf(app.Root, "c", 3));
-                app.WaitFor(List, "children=5\\b");
+                Open(app, Pdf(app.Root, "e", 2));
+                app.WaitFor(List, "children=7\\b");
                 File.WriteAllText(Path.Combine(app.Root, "d.txt"), "x");
                 Open(app, Path.Combine(app.Root, "d.txt"));
-                Assert.Matches("children=5\\b", app.Show(List));
-                Assert.Matches("text=\"\\d/5\"", app.Show(Slider + "/page"));
+                Assert.Matches("children=7\\b", app.Show(List));
+                Assert.Matches("text=\"\\d/7\"", app.Show(Slider + "/page"));
                 Assert.Contains("text=\"a.png\"", app.Show(List + "/Item_0/Label"));
                 Assert.Contains("sprite=80x113", app.Show(List + "/Item_1"));
                 Assert.Contains("text=\"c.pdf_2\"", app.Show(List + "/Item_4/Label"));
-                Assert.Contains("text=\"a.png     一共 5 页\"", app.Show("Panel/MainPage/BottomPanel/fileName"));
+                Assert.Contains("text=\"e.pdf_1\"", app.Show(List + "/Item_6/Label"));
+                Assert.Contains("text=\"a.png     一共 7 页\"", app.Show("Panel/MainPage/BottomPanel/fileName"));
                 app.Send("call Panel/MainPage/List/FileList GameObject.SetActive true");
                 app.Send("click Panel/MainPage/List/FileList/histories_bg/RefreshBtn");
-                Assert.Matches("children=3\\b", app.Show(Histories));
+                Assert.Matches("children=4\\b", app.Show(Histories));
                 Assert.Contains("text=\"c.pdf\"", app.Show(Histories + "/file2/Text"));
                 Assert.Contains("sprite=", app.Show(Histories + "/file0/Image"));
                 app.Quit();
@@ -104,6 +106,16 @@ namespace HMScanner.Tests
                 Assert.Contains("Bravo", File.ReadAllText(Path.Combine(app.Persistent, "Item1", "Item1.json")));
                 Assert.True(File.GetLastWriteTimeUtc(Path.Combine(app.Persistent, "Item0", "Item0.json")) <= File.GetLastWriteTimeUtc(Path.Combine(app.Persistent, "Item1", "Item1.json")));
                 Assert.Contains("interactable=true", app.Show(Draw));
+                // c's recognition is answered after d starts loading, so d is dropped with the closed slider; e still loads.
+                string d = Page(app.Root, "d.png", false, "Delta"), e = Page(app.Root, "e.png", false, "Echo");
+                System.Func<string, int> n = p => { lock (service.Proc.All) return Regex.Matches(service.Proc.All.ToString(), p, RegexOptions.Multiline).Count; };
+                Open(app, Page(app.Root, "c.png", false, "Charlie"));
+                while (n("universe HTTP") < 3) { app.Send("wait 0.02"); app.Show(List); }
+                Open(app, d);
+                while (n("^universe ") < 3) System.Threading.Thread.Sleep(100);
+                System.Threading.Thread.Sleep(500);
+                Open(app, e);
+                app.WaitFor(List, "children=[45]\\b");
                 app.Quit();
             }
         }

@@ -90,15 +90,14 @@ namespace HMScanner.Tests
                 app.Send("call . FirstPageManager.FeedbackBtnDown");
                 app.Send("click " + Fb + "Submit");
                 Toasts(app, "请输入反馈内容！");
-                app.Send("type " + Fb + "InputAdvice 扫描很好用");
-                Assert.Contains("text=\"5/200\"", app.Show(Fb + "InputAdvice/count"));
+                app.Send("type " + Fb + "InputAdvice 扫描&识别+好用");
+                Assert.Contains("text=\"8/200\"", app.Show(Fb + "InputAdvice/count"));
                 app.Send("type " + Fb + "EmailAddress me@example");
                 app.Send("click " + Fb + "Submit");
                 Toasts(app, "请检查邮箱格式是否正确！");
                 app.Send("type " + Fb + "EmailAddress me@example.com");
                 app.Send("click " + Fb + "Submit");
-                service.Proc.Expect("^feedback .*&msg=扫描很好用$");
-                service.Proc.Expect("^来自me@example.com&platform=PC$");
+                service.Proc.Expect("^feedback .*&msg=" + Regex.Escape(System.Uri.EscapeDataString("扫描&识别+好用\n来自me@example.com")) + "&platform=PC$");
                 Toasts(app, "您的反馈已经发送成功！");
                 Assert.Contains("active=false", app.Show("Panel/feedbackPanel"));
                 app.Send("call . FirstPageManager.HelpBtnDown");
@@ -114,7 +113,7 @@ namespace HMScanner.Tests
         {
             app.Send("call . FirstPageManager.OnUpdateBtnClickDown");
             app.WaitFor("Panel/updatePanel", "active=true", 10);
-            Assert.Contains("text=\"版本1.2.0\\n修复问题\"", app.Show("Panel/updatePanel/update/updateContent"));
+            Assert.Contains("text=\"版本1.2\\n修复问题\"", app.Show("Panel/updatePanel/update/updateContent"));
             app.Send("click Panel/updatePanel/update/update");
             Assert.Contains("active=true", app.Show("Panel/MainPage/UpdateSlider/Image/Slider"));
             app.WaitFor(Restart, "active=true");
@@ -124,14 +123,14 @@ namespace HMScanner.Tests
         [Fact]
         public void UpdateDownloadsUnpacksWritesTheShortcutAndAsksToRestart()
         {
-            using (var service = new Service("1.2.0"))
+            using (var service = new Service("1.2"))
             {
                 using (var app = new App(service, behindLogin: true))
                 {
                     Update(app);
-                    Assert.True(File.Exists(Path.Combine(app.Root, "HMScanner32_bit1.2.0", "HMScanner1.2.0.exe")));
+                    Assert.True(File.Exists(Path.Combine(app.Root, "HMScanner32_bit1.2", "HMScanner1.2.exe")));
                     Assert.False(File.Exists(Path.Combine(app.Root, "HMScannerDOWNLODE.zip")));
-                    Assert.Contains("TargetPath=" + app.Root + "/HMScanner32_bit1.2.0/HMScanner1.2.0.exe",
+                    Assert.Contains("TargetPath=" + app.Root + "/HMScanner32_bit1.2/HMScanner1.2.exe",
                         File.ReadAllText(Path.Combine(app.Home, "Desktop", "海马扫描.lnk")).Replace('\\', '/'));
                     app.Send("click " + Restart + "/ReStartToast/cancel");
                     Assert.Contains("active=false", app.Show(Restart));
@@ -169,10 +168,10 @@ namespace HMScanner.Tests
             {
                 service.Proc.Expect("action=install");
                 app.Quit();
-                string old = Path.Combine(app.Root, "HMScanner32_bit1.1.0"), older = Path.Combine(app.Root, "HMScanner32_bit1.0.9");
+                string old = Path.Combine(app.Root, "HMScanner32_bit1.0.10"), older = Path.Combine(app.Root, "HMScanner32_bit1.0.9");
                 Directory.CreateDirectory(old);
                 Directory.CreateDirectory(older);
-                File.AppendAllText(Path.Combine(app.Home, ".config", "unity3d", "HMScanner", "prefs"), "oldVersion\t1.1.0\n");
+                File.AppendAllText(Path.Combine(app.Home, ".config", "unity3d", "HMScanner", "prefs"), "oldVersion\t1.0.10\n");
                 app.Start();
                 app.Send("call . FirstPageManager.HelpBtnDown");
                 service.Proc.Expect("action=Help");

@@ -15,7 +15,7 @@ public sealed class ButtonManager
     public static ButtonManager Instance()
     {
         if (_instance == null)
-            return new ButtonManager();
+            return _instance = new ButtonManager();
         else
             return _instance;
     }

@@ -60,6 +60,11 @@ public class CountManager : MonoBehaviour
         {
             user_phoneText.text = string.Empty;
             phoneList.SetActive(false);
+            //退出前保存当前账号的最近打开
+            PlayerPrefs.SetInt(userPhoneNum + "_fileHistoryCount", savefilePathForHistory.Count);
+            for (int i = 0; i < savefilePathForHistory.Count; i++)
+                PlayerPrefs.SetString(userPhoneNum + "_file" + i, savefilePathForHistory[i]);
+            savefilePathForHistory.Clear();
 
             userPhoneNum = string.Empty;
             PlayerPrefs.SetString("token", string.Empty);

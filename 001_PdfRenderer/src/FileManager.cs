@@ -19,7 +19,7 @@ public class FileManager
     {
         if (_instance == null)
         {
-            return new FileManager();
+            return _instance = new FileManager();
         }
         return _instance;
     }
@@ -69,6 +69,7 @@ public class FileManager
         }
         
         texture2D2.Apply();
+        UnityEngine.Object.Destroy(texture2D);
         Rect rect = new Rect(0, 0, texture2D2.width, texture2D2.height);
         Vector2 v2 = new Vector2(0, 0);
         Sprite sp2 = Sprite.Create(texture2D2, rect, v2);

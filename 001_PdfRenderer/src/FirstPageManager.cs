@@ -197,7 +197,7 @@ public class FirstPageManager : MonoBehaviour {
                         successToast.transform.Find("Text").GetComponent<Text>().text = "已是最新版本！";
                         StartCoroutine(ShowCodeToast(successToast));
                     }
-                    else if (int.Parse(UpdateManager.oldversion.Replace(".", string.Empty)) < int.Parse(UpdateManager.nowVersion.Replace(".", string.Empty))) {
+                    else if (new Version(UpdateManager.oldversion) < new Version(UpdateManager.nowVersion)) {
                         if (CommonData.MUSTUPDATE) {
                             Debug.Log("强制更新");
                             CommonData.MUSTUPDATE = false;
@@ -384,6 +384,7 @@ public class FirstPageManager : MonoBehaviour {
     private void LoadImageOK(byte[] strMsg, Texture2D texture, string filename) {
         Debug.Log(filename);
         if (!SecondPageManager._instance.slider.activeInHierarchy) {
+            loadNext = true;
             return;
         }
         toIdentifyCount++;
@@ -506,7 +507,6 @@ public class FirstPageManager : MonoBehaviour {
         pdfIndex = 0;
         StartCoroutine(PDFToImage());
         www = null;
-        loadNext = true;
     }
 
     public IEnumerator PDFToImage() {
@@ -574,6 +574,7 @@ public class FirstPageManager : MonoBehaviour {
                 document = null;
                 pdfIndex = 0;
             }
+            loadNext = true;
         }
     }
 }

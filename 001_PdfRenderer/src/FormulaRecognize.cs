@@ -311,6 +311,9 @@ public class FormulaRecognize : MonoBehaviour
                         www.Dispose();
                         wrongText.gameObject.SetActive(true);
                         wrongText.text = "*普通识别出错，请点击切换精准识别或者重新截取!";
+                        progressPanel.SetActive(false);
+                        mathProgressImage.SetActive(false);
+                        InterceptKeys.GetQuickKeyDown = false;
                         yield break;
                     }
                     yield return null;
@@ -441,6 +444,9 @@ public class FormulaRecognize : MonoBehaviour
                         www.Dispose();
                         wrongText.gameObject.SetActive(true);
                         wrongText.text = "*识别失败，请重新截取!";
+                        progressPanel.SetActive(false);
+                        mathProgressImage.SetActive(false);
+                        InterceptKeys.GetQuickKeyDown = false;
                         yield break;
                     }
                     yield return null;

@@ -202,7 +202,7 @@ public class LoadManager : MonoBehaviour
 									request.SetRequestHeader("x-oss-date", requestHeader["x-oss-date"].ToString());
 									request.SetRequestHeader("method", data[i]["method"].ToString());
 									yield return request.Send();
-									if (request.isDone)
+									if (request.isDone && request.error == null)
 									{
 										Debug.Log("上传成功!" + request.downloadHandler.text);
 										JsonData x_oss_callback = JsonMapper.ToObject(request.downloadHandler.text);
@@ -223,6 +223,11 @@ public class LoadManager : MonoBehaviour
                                             }
 										}
 									}
+									else
+									{
+										UpdateManager.NotNetWork = true;
+									}
+									request.Dispose();
 								}
 							}
 						}
@@ -308,7 +313,7 @@ public class LoadManager : MonoBehaviour
         {
             Dictionary<string, string> headers = new Dictionary<string, string>();
             headers.Add("X-Token", token);
-            string data = "version=" + version + "&app_key=" + CommonData.app_key.Replace("44", "4") + "&msg=" + msg + "&platform=PC";
+            string data = "version=" + version + "&app_key=" + CommonData.app_key.Replace("44", "4") + "&msg=" + Uri.EscapeDataString(msg) + "&platform=PC";
             byte[] postData = System.Text.Encoding.UTF8.GetBytes(data);
             WWW www = new WWW(CommonData.URL + "v1/app/appcenter/user/feedback/",postData, headers);
             yield return www;

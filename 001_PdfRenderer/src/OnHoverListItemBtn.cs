@@ -24,6 +24,7 @@ public class OnHoverListItemBtn : MonoBehaviour, IPointerEnterHandler, IPointerE
         {
             transform.parent.parent.Find("histories_bg").gameObject.SetActive(false);
             transform.parent.parent.Find("putoutbg").gameObject.SetActive(true);
+            ImageManager._instance.ListCanHide = false;
         }
 
         else

@@ -38,12 +38,17 @@ public class SendEmail
         mailMessage_mai.BodyEncoding = Encoding.UTF8;
         try
         {
-            smtpClient.SendAsync(mailMessage_mai, "000000000");
+            smtpClient.Send(mailMessage_mai);
             return true;
         }
         catch (Exception)
         {
             return false;
+        }
+        finally
+        {
+            mailMessage_mai.Dispose();
+            smtpClient.Dispose();
         }
     }
 }

@@ -102,7 +102,7 @@ public class UpdateManager : MonoBehaviour
         CommonData.WriteIntoTxt("old:" + oldversion + ",now:" + nowVersion + ",," + int.Parse(oldversion.Replace(".", string.Empty)));
         //计算版本号差值
 
-        if (oldversion != nowVersion && int.Parse(oldversion.Replace(".", string.Empty)) < int.Parse(nowVersion.Replace(".", string.Empty)))
+        if (oldversion != nowVersion && new Version(oldversion) < new Version(nowVersion))
         {
             if (Directory.Exists(runDirectory + "/HMScanner32_bit" + oldversion) == true)
             {
@@ -144,6 +144,7 @@ public class UpdateManager : MonoBehaviour
                 CommonData.WriteIntoTxt("下载失败" + www.error);
             }
         }
+        www.Dispose();
     }
 
     private void DownLoadOK(byte[] bytes)
