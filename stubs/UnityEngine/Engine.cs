@@ -73,7 +73,7 @@ namespace UnityEngine
         internal static void DestroyNow(Object o)
         {
             if (o.destroyed) return;
-            if (!(o is GameObject) && !(o is Component)) { o.destroyed = true; return; } // 纹理、精灵等资源
+            if (!(o is GameObject) && !(o is Component)) { o.destroyed = true; return; } // an asset (texture, sprite): marked destroyed
             var go = o as GameObject;
             var comps = go != null ? go.transform.Walk().SelectMany(t => t.gameObject.components).ToList() : new List<Component> { (Component)o };
             foreach (var mb in comps.OfType<MonoBehaviour>())
