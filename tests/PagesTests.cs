@@ -110,9 +110,9 @@ namespace HMScanner.Tests
                 string d = Page(app.Root, "d.png", false, "Delta"), e = Page(app.Root, "e.png", false, "Echo");
                 System.Func<string, int> n = p => { lock (service.Proc.All) return Regex.Matches(service.Proc.All.ToString(), p, RegexOptions.Multiline).Count; };
                 Open(app, Page(app.Root, "c.png", false, "Charlie"));
-                while (n("universe HTTP") < 3) { app.Send("wait 0.02"); app.Show(List); }
+                for (int i = 0; i < 3000 && n("universe HTTP") < 3; i++) { app.Send("wait 0.02"); app.Show(List); }
                 Open(app, d);
-                while (n("^universe ") < 3) System.Threading.Thread.Sleep(100);
+                for (int i = 0; i < 600 && n("^universe ") < 3; i++) System.Threading.Thread.Sleep(100);
                 System.Threading.Thread.Sleep(500);
                 Open(app, e);
                 app.WaitFor(List, "children=[45]\\b");
