@@ -504,15 +504,15 @@ public class LoadManager : MonoBehaviour
     /// <returns></returns>
     public static string Sha1Signature(string str)
     {
-        using (SHA1 sHA = SHA1.Create())
+        using (SHA1 sha1 = SHA1.Create())
         {
-            byte[] array = sHA.ComputeHash(Encoding.UTF8.GetBytes(str));
+            byte[] hash = sha1.ComputeHash(Encoding.UTF8.GetBytes(str));
             StringBuilder stringBuilder = new StringBuilder();
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < hash.Length; i++)
             {
-                stringBuilder.Append(array[i].ToString("x2"));
+                stringBuilder.Append(hash[i].ToString("x2"));
             }
-            sHA.Clear();
+            sha1.Clear();
             return stringBuilder.ToString().ToLower();
         }
     }

@@ -29,14 +29,14 @@ public class UpdateManager : MonoBehaviour
     GameObject updateSlider;
     private Slider sliderValue;
 
-    Thread connectThread;
+    Thread unzipThread;
 
     static string ShortcutName = "海马扫描.lnk";
 
     //执行文件  
     public string runFile;
     //执行文件夹  
-    string runDirectory1;
+    string runFileDirectory;
     //执行文件夹  
     public string runDirectory;
 
@@ -58,9 +58,9 @@ public class UpdateManager : MonoBehaviour
 
         desktop = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop) + "\\";
         //获取当前执行文件的目录  
-        runDirectory1 = runFile.Substring(0, runFile.LastIndexOf(Path.DirectorySeparatorChar));
+        runFileDirectory = runFile.Substring(0, runFile.LastIndexOf(Path.DirectorySeparatorChar));
 
-        runDirectory = runDirectory1.Substring(0, runDirectory1.LastIndexOf(Path.DirectorySeparatorChar));
+        runDirectory = runFileDirectory.Substring(0, runFileDirectory.LastIndexOf(Path.DirectorySeparatorChar));
         CommonData.WriteIntoTxt(runDirectory);
 
         UIRoot = GameObject.FindGameObjectWithTag("UI").transform;
@@ -153,25 +153,25 @@ public class UpdateManager : MonoBehaviour
       
         File.WriteAllBytes(runDirectory + "/HMScannerDOWNLODE.zip", bytes);
 
-        connectThread = new Thread(new ThreadStart(SocketReceive));
-        connectThread.Start();
+        unzipThread = new Thread(new ThreadStart(UnzipUpdate));
+        unzipThread.Start();
     }
 
-    void SocketReceive()
+    void UnzipUpdate()
     {
-        rec a = new rec();
+        UpdateUnzipCallback callback = new UpdateUnzipCallback();
         while (true)
         {
             try
             {
-                ZipUtility.UnzipFile(runDirectory + "/HMScannerDOWNLODE.zip", runDirectory + "/", string.Empty, a);
+                ZipUtility.UnzipFile(runDirectory + "/HMScannerDOWNLODE.zip", runDirectory + "/", string.Empty, callback);
             }
             catch (Exception e)
             {
                 CommonData.WriteIntoTxt(e.ToString());
             }
 
-            connectThread.Abort();
+            unzipThread.Abort();
             break;
         }
     }
@@ -195,7 +195,7 @@ public class UpdateManager : MonoBehaviour
 
     }
 
-    private class rec : ZipUtility.UnzipCallback
+    private class UpdateUnzipCallback : ZipUtility.UnzipCallback
     {
 
         public override void OnPostUnzip(ZipEntry _entry)
@@ -230,7 +230,7 @@ public class UpdateManager : MonoBehaviour
         CommonData.WriteIntoTxt("删除压缩包完成");
         yield return new WaitForSeconds(0.1f);
         PlayerPrefs.SetString("nowVersion", nowVersion);
-        isStartup(runDirectory + "\\HMScanner32_bit" + nowVersion + "\\HMScanner" + nowVersion + ".exe");
+        ReplaceShortcut(runDirectory + "\\HMScanner32_bit" + nowVersion + "\\HMScanner" + nowVersion + ".exe");
 
         reStartPanel.SetActive(true);
     }
@@ -238,7 +238,7 @@ public class UpdateManager : MonoBehaviour
     string desktop = string.Empty;
 
     string targetPath;
-    private void isStartup(string targetPath)
+    private void ReplaceShortcut(string targetPath)
     {
         this.targetPath = targetPath;
         if (File.Exists(@"C:\Users\Public\Desktop\" + ShortcutName))
@@ -273,7 +273,7 @@ public class UpdateManager : MonoBehaviour
                 Directory.CreateDirectory(direstory);
             }
 
-            string shortcutFile = Path.Combine(direstory, string.Format("{0}", shortcurName));
+            string shortcutFile = Path.Combine(direstory, shortcurName);
             WshShell shell = new WshShellClass();
             IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(shortcutFile);
             shortcut.TargetPath = targetPath;
