@@ -326,8 +326,7 @@ public class FirstPageManager : MonoBehaviour {
                 SecondPageManager._instance.sliderValue.value = 0;
                 SecondPageManager._instance.slider.SetActive(true);
             }
-            string filepath = selectFilePath.Dequeue();
-            string path = filepath;
+            string path = selectFilePath.Dequeue();
             string type = path.Substring(path.LastIndexOf(".")).ToLower();
             if (type == ".jpg" || type == ".jpeg" || type == ".png") {
                 StartCoroutine(LoadManager._instance.LoadFile(www, path, LoadImageOK));
@@ -362,7 +361,7 @@ public class FirstPageManager : MonoBehaviour {
                         }
                         hasIdentifyItem.Add(s);
                         hasIdentifyCount++;
-                        float f = (float)hasIdentifyCount / (float)toIdentifyCount;
+                        float f = (float)hasIdentifyCount / toIdentifyCount;
                         SecondPageManager._instance.sliderValue.value = f;
                         SecondPageManager._instance.sliderValuePage.text = hasIdentifyCount + "/" + toIdentifyCount;
                         Transform goItem = content.transform.Find(s).Find("Toggle");
@@ -424,7 +423,7 @@ public class FirstPageManager : MonoBehaviour {
         file.Close();
 
         if(tex.height > 113 || tex.width > 80) {
-            float ratio = (float)tex.height / (float)tex.width;
+            float ratio = (float)tex.height / tex.width;
             if (ratio > 1) {
                 leftImageItem.trans.sizeDelta = new Vector2(Mathf.Clamp(113f / ratio, 0, 80), 113f);
             }
@@ -558,7 +557,7 @@ public class FirstPageManager : MonoBehaviour {
                     GetFile = false;
                     leftImageItem.toggle.isOn = true;
                     ImageManager._instance.selectImageItemIndex = go.transform.name;
-                    ImageManager._instance.selectImagePath = (PDFFileName + "_" + pdfIndex).ToString();
+                    ImageManager._instance.selectImagePath = PDFFileName + "_" + pdfIndex;
                 }
 
                 if (!SecondPageManager._instance.stopRecognizeFile) {

@@ -185,7 +185,7 @@ public class FormulaRecognize : MonoBehaviour
 
             for (int i = 0; i < jsonListTemp.Count; i++)
             {
-                GameObject box = Instantiate((GameObject)Resources.Load("symbol")) as GameObject;
+                GameObject box = Instantiate((GameObject)Resources.Load("symbol"));
 
                 box.transform.SetParent(POOL[index], false);
                 string name = jsonListTemp[i].AsString();

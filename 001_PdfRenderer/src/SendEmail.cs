@@ -6,7 +6,7 @@ using System.Text;
 
 public class SendEmail
 {
-    private static System.Net.Mail.MailMessage mailMessage_mai;
+    private static System.Net.Mail.MailMessage mailMessage;
     private static System.Net.Mail.SmtpClient smtpClient = null;
 
 
@@ -19,26 +19,23 @@ public class SendEmail
         //不使用默认凭据
         smtpClient.UseDefaultCredentials = false;
         //新建一个QQ邮箱验证对象
-        System.Net.NetworkCredential basicCredential = new System.Net.NetworkCredential(from, pwd);
-
-
         System.Net.NetworkCredential myCredentials = new System.Net.NetworkCredential(from, pwd);
         //设置发送凭据
         smtpClient.Credentials = myCredentials;
         //用SMTP服务器发送电邮
         smtpClient.DeliveryMethod = System.Net.Mail.SmtpDeliveryMethod.Network;
 
-        mailMessage_mai = new System.Net.Mail.MailMessage(from, to);
+        mailMessage = new System.Net.Mail.MailMessage(from, to);
         // 设置邮件的主题    
-        mailMessage_mai.Subject = title;
+        mailMessage.Subject = title;
         // 设置邮件的正文
-        mailMessage_mai.Body = body;
+        mailMessage.Body = body;
         // 设置邮件正文是否是HTML格式
-        mailMessage_mai.IsBodyHtml = true;
-        mailMessage_mai.BodyEncoding = Encoding.UTF8;
+        mailMessage.IsBodyHtml = true;
+        mailMessage.BodyEncoding = Encoding.UTF8;
         try
         {
-            smtpClient.Send(mailMessage_mai);
+            smtpClient.Send(mailMessage);
             return true;
         }
         catch (Exception)
@@ -47,7 +44,7 @@ public class SendEmail
         }
         finally
         {
-            mailMessage_mai.Dispose();
+            mailMessage.Dispose();
             smtpClient.Dispose();
         }
     }
