@@ -61,9 +61,7 @@ public class CountManager : MonoBehaviour
             user_phoneText.text = string.Empty;
             phoneList.SetActive(false);
             //退出前保存当前账号的最近打开
-            PlayerPrefs.SetInt(userPhoneNum + "_fileHistoryCount", savefilePathForHistory.Count);
-            for (int i = 0; i < savefilePathForHistory.Count; i++)
-                PlayerPrefs.SetString(userPhoneNum + "_file" + i, savefilePathForHistory[i]);
+            SaveHistory();
             savefilePathForHistory.Clear();
 
             userPhoneNum = string.Empty;
@@ -90,10 +88,7 @@ public class CountManager : MonoBehaviour
         refreshHistory = historyFiles.parent.Find("RefreshBtn").GetComponent<Button>();
         refreshHistory.onClick.AddListener(() =>
         {
-            PlayerPrefs.SetInt(userPhoneNum + "_fileHistoryCount", savefilePathForHistory.Count);
-            for (int i = 0; i < savefilePathForHistory.Count; i++)
-                //保存 精选  打开的文件的路径
-                PlayerPrefs.SetString(userPhoneNum + "_file" + i, savefilePathForHistory[i]);
+            SaveHistory();
             savefilePathForHistory.Clear();
             GetDataForHistory();
         });
@@ -402,13 +397,21 @@ public class CountManager : MonoBehaviour
         }
     }
 
-    private void OnDestroy()
+    /// <summary>
+    /// 保存当前账号最近打开的文件路径
+    /// </summary>
+    private void SaveHistory()
     {
-        Debug.Log("Destroy");
         PlayerPrefs.SetInt(userPhoneNum + "_fileHistoryCount", savefilePathForHistory.Count);
         for (int i = 0; i < savefilePathForHistory.Count; i++)
             //保存 精选  打开的文件的路径
             PlayerPrefs.SetString(userPhoneNum + "_file" + i, savefilePathForHistory[i]);
+    }
+
+    private void OnDestroy()
+    {
+        Debug.Log("Destroy");
+        SaveHistory();
         /***删除保存图片文件夹*/
         //获得保存文件的目录
         Debug.Log(Application.persistentDataPath);
